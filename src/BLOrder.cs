@@ -1170,7 +1170,7 @@ WHERE a.id = @id", new { id = id });
                     foreach (DbObject item in JsonHelper.JsonToDbArray(arr_sub))
                     {
                         pageHeight = pageHeight - 30;
-                        ColumnText.ShowTextAligned(cb, Element.ALIGN_LEFT, new Paragraph(new Chunk(new iTextSharp.text.pdf.draw.LineSeparator(0f, 100f, BaseColor.BLACK, Element.ALIGN_LEFT, 1))), columnInterval, pageHeight, 0);
+                        ColumnText.ShowTextAligned(cb, Element.ALIGN_LEFT, new Paragraph(new Chunk(new iTextSharp.text.pdf.draw.LineSeparator(0f, 100f, BaseColor.Black, Element.ALIGN_LEFT, 1))), columnInterval, pageHeight, 0);
 
                         if (pageHeight < 200)
                         {
@@ -1233,7 +1233,9 @@ WHERE a.id = @id", new { id = id });
                                     g.Clear(System.Drawing.Color.LightGray);
                                     System.Drawing.Image left = bmpImg;
 
-                                    goods_img = iTextSharp.text.Image.GetInstance(left, iTextSharp.text.BaseColor.WHITE);
+                                    MemoryStream png = new MemoryStream();
+                                    left.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+                                    goods_img = iTextSharp.text.Image.GetInstance(png.ToArray());
                                 }
                                 else
                                 {
@@ -1257,7 +1259,9 @@ WHERE a.id = @id", new { id = id });
                                 g.Clear(System.Drawing.Color.LightGray);
                                 System.Drawing.Image left = bmpImg;
 
-                                goods_img = iTextSharp.text.Image.GetInstance(left, iTextSharp.text.BaseColor.WHITE);
+                                MemoryStream png = new MemoryStream();
+                                left.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+                                goods_img = iTextSharp.text.Image.GetInstance(png.ToArray());
                             }
                             else
                             {
@@ -1324,7 +1328,7 @@ WHERE a.id = @id", new { id = item.GetString("id") });
                         }
                     }
 
-                    ColumnText.ShowTextAligned(cb, Element.ALIGN_LEFT, new Paragraph(new Chunk(new iTextSharp.text.pdf.draw.LineSeparator(0f, 100f, BaseColor.BLACK, Element.ALIGN_LEFT, 1))), columnInterval, pageHeight, 0);
+                    ColumnText.ShowTextAligned(cb, Element.ALIGN_LEFT, new Paragraph(new Chunk(new iTextSharp.text.pdf.draw.LineSeparator(0f, 100f, BaseColor.Black, Element.ALIGN_LEFT, 1))), columnInterval, pageHeight, 0);
 
                     pageHeight = pageHeight - 20;
                     decimal t_Total = t_s_prices;
@@ -1335,7 +1339,7 @@ WHERE a.id = @id", new { id = item.GetString("id") });
                     ColumnText.ShowTextAligned(cb, Element.ALIGN_LEFT, new Phrase(string.Format("总数量:{0}  总金额:{1} 实付金额:{2}", t_nums, Convert.ToDecimal(Total_degder), Convert.ToDecimal(t_Total)), content), columnInterval + 10, pageHeight, 0);
                     
                     pageHeight = pageHeight - 15;
-                    ColumnText.ShowTextAligned(cb, Element.ALIGN_LEFT, new Paragraph(new Chunk(new iTextSharp.text.pdf.draw.LineSeparator(0f, 100f, BaseColor.BLACK, Element.ALIGN_LEFT, 1))), columnInterval, pageHeight, 0);
+                    ColumnText.ShowTextAligned(cb, Element.ALIGN_LEFT, new Paragraph(new Chunk(new iTextSharp.text.pdf.draw.LineSeparator(0f, 100f, BaseColor.Black, Element.ALIGN_LEFT, 1))), columnInterval, pageHeight, 0);
                 }
 
                 //关闭文档和书写器
@@ -1925,7 +1929,7 @@ WHERE a.code = @id", new { id = ground.id });
                 }
                 else
                 {
-                    Boolean boll = dbbase.ExistsSql("select top 1 1 from u_retail where sure = 1 and online_order = @outTradeNo", new { online_order = outTradeNo });
+                    Boolean boll = dbbase.ExistsSql("select top 1 1 from u_retail where sure = 1 and online_order = @outTradeNo", new { outTradeNo = outTradeNo });
                     //如果没有修改过，才允许修改
                     if (!boll)
                     {
