@@ -1,6 +1,5 @@
 // 替身：框架 Cloud.Public 的替身（其厂商所有，无法获取），只含本项目调用的成员。
 using System;
-using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
 using Cloud.Public.Entity;
