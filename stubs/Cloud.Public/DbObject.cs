@@ -26,7 +26,7 @@ namespace Cloud.Public.Entity
         public Object GetValue(String key)
         {
             Object value;
-            return TryGetValue(key, out value) && !(value is DBNull) ? value : null;
+            return TryGetValue(key, out value) ? value : null;
         }
 
         public String GetString(String key)
