@@ -580,7 +580,7 @@ WHERE a.weixin_openid = @openid", new { openid = openid });
 
                 String file_url = ConfigHelper.GetValue("file_url"); //📮图片域名
 
-                DbArray data = daorder.GetGoodsOrderSubInfo(dbbase, id);
+                DbArray data = daorder.GetGoodsOrderSubInfo(dbbase, id, userinfo);
                 foreach (DbObject item in data)
                 {
                     item.Set("image_url", file_url + item.GetString("image_url"));
@@ -1084,7 +1084,7 @@ WHERE a.vipuser_id = @vipuser_id AND a.states = -99", new { vipuser_id = userinf
                     data = dbbase.QueryItem(@"
 SELECT code,a.cr_date,take_name,take_address,take_area,take_mobtel,online_order,pay_date,u_retailpricefollow,islogistics,isinstall,istax
 FROM u_retail AS a 
-WHERE a.id = @id", new { id = id });
+WHERE a.id = @id AND a.vipuser_id = @vipuser_id", new { id = id, vipuser_id = userinfo.GetString("id") });
                 }
 
                 string fileServerPath = ConfigHelper.GetValue("pdf_files");
@@ -1195,7 +1195,7 @@ WHERE a.id = @id", new { id = id });
                         {
                             imgRightwidth = 130;
 
-                            if (JudgeFileExist(item.GetString("image_url")))
+                            if (item.GetString("image_url").StartsWith(ConfigHelper.GetValue("file_url") + "/") && JudgeFileExist(item.GetString("image_url")))
                             {
                                 goods_img = iTextSharp.text.Image.GetInstance(item.GetString("image_url"));
 
@@ -1236,6 +1236,8 @@ WHERE a.id = @id", new { id = id });
                                     MemoryStream png = new MemoryStream();
                                     left.Save(png, System.Drawing.Imaging.ImageFormat.Png);
                                     goods_img = iTextSharp.text.Image.GetInstance(png.ToArray());
+                                    g.Dispose();
+                                    bmpImg.Dispose();
                                 }
                                 else
                                 {
@@ -1262,6 +1264,8 @@ WHERE a.id = @id", new { id = id });
                                 MemoryStream png = new MemoryStream();
                                 left.Save(png, System.Drawing.Imaging.ImageFormat.Png);
                                 goods_img = iTextSharp.text.Image.GetInstance(png.ToArray());
+                                g.Dispose();
+                                bmpImg.Dispose();
                             }
                             else
                             {
@@ -1494,7 +1498,7 @@ WHERE a.weixin_openid = @openid", new { openid = openid });
 
                     self.CheckStringParams("订单单号", code);
 
-                    DbObject groundsale = dbbase.QueryItem("SELECT TOP 1 * FROM u_retail AS a WHERE a.id = @id", new { id = code });
+                    DbObject groundsale = dbbase.QueryItem("SELECT TOP 1 * FROM u_retail AS a WHERE a.id = @id AND a.vipuser_id = @vipuser_id", new { id = code, vipuser_id = userinfo.GetString("id") });
 
                     if (groundsale.Count() == 0)
                     {
@@ -1592,7 +1596,7 @@ WHERE a.code = @id", new { id = code });
 
                     self.CheckStringParams("订单单号", code);
 
-                    DbObject groundsale = dbbase.QueryItem("SELECT TOP 1 * FROM u_retail AS a WHERE a.id = @id", new { id = code });
+                    DbObject groundsale = dbbase.QueryItem("SELECT TOP 1 * FROM u_retail AS a WHERE a.id = @id AND a.vipuser_id = @vipuser_id", new { id = code, vipuser_id = userinfo.GetString("id") });
 
                     if (groundsale.Count() == 0)
                     {
@@ -1670,6 +1674,19 @@ WHERE a.style_id = @style_id AND a.color_id = @color_id AND a.size_id = @size_id
                             self.ShowRaiseMessage("未找到该商品的颜色尺码资料，请联系客服！");
                         }
 
+                        BLStyleRetailPriceDomain price = new BLStyleRetailPriceDomain(dbbase, styleinfo.GetString("id"));
+                        StyleRetailPrice price_exists = price.GetPrice();
+                        if (price_exists.exists)
+                        {
+                            styleinfo.Set("x_price", price_exists.x_price);
+                            styleinfo.Set("discount", price_exists.discount);
+                            styleinfo.Set("s_price", price_exists.s_price);
+
+                            styleinfo.Set("vip_price", price_exists.vip_price);
+                            styleinfo.Set("vip_discount", price_exists.vip_discount);
+                            styleinfo.Set("vip_s_price", price_exists.vip_s_price);
+                        }
+
                         //检测数量
                         Int32 nums = item.GetInt32("nums"); //加入购物车的数量
                         if (nums <= 0)
@@ -1677,15 +1694,17 @@ WHERE a.style_id = @style_id AND a.color_id = @color_id AND a.size_id = @size_id
                             self.ShowRaiseMessage("数量不允许小于零！");
                         }
 
+                        //价格按所选商品重新取（会员取会员价）
+                        Boolean isVip = userinfo.GetInt32("isVip") == 1;
                         var date = new
                         {
                             id = self.NewId,
                             code = code,
                             clothing_id = styleinfo.GetString("id"),
                             nums = nums,
-                            x_price = item.GetString("x_price"),
-                            discount = item.GetString("discount"),
-                            s_price = item.GetString("s_price"),
+                            x_price = styleinfo.GetString(isVip ? "vip_price" : "x_price"),
+                            discount = styleinfo.GetString(isVip ? "vip_discount" : "discount"),
+                            s_price = styleinfo.GetString(isVip ? "vip_s_price" : "s_price"),
                             cr_vipuser = self.UserName,
                             sys_date = self.GetDate
                         };
@@ -1929,7 +1948,7 @@ WHERE a.code = @id", new { id = ground.id });
                 }
                 else
                 {
-                    Boolean boll = dbbase.ExistsSql("select top 1 1 from u_retail where sure = 1 and online_order = @outTradeNo", new { outTradeNo = outTradeNo });
+                    Boolean boll = dbbase.ExistsSql("select top 1 1 from u_retail where grounddtype = 2 and online_order = @outTradeNo", new { outTradeNo = outTradeNo });
                     //如果没有修改过，才允许修改
                     if (!boll)
                     {
@@ -2111,7 +2130,7 @@ WHERE a.weixin_openid = @openid", new { openid = openid });
                     self.ShowRaiseMessage("用户未登陆，请先登陆！");
                 }
 
-                dbbase.Update("u_retail", new { appsure = 4 }, new { id = id });
+                dbbase.Update("u_retail", new { appsure = 4 }, new { id = id, vipuser_id = userinfo.GetString("id") });
             }
 
             return result;
@@ -2146,9 +2165,10 @@ WHERE a.weixin_openid = @openid", new { openid = openid });
                 HttpWebRequest request = (HttpWebRequest)HttpWebRequest.CreateDefault(new Uri(url));
                 request.Method = "HEAD";
                 request.Timeout = 1000;//1秒超时
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-
-                return response.StatusCode == HttpStatusCode.OK ? true : false;
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                {
+                    return response.StatusCode == HttpStatusCode.OK ? true : false;
+                }
             }
             catch
             {

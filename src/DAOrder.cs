@@ -202,20 +202,21 @@ WHERE a.vipuser_id = @vipuser_id AND a.states <> -99", new { vipuser_id = userin
         }
 
         /// <summary>
-        /// 获取商品订单明细信息
+        /// 获取该用户的商品订单明细信息
         /// </summary>
-        public DbArray GetGoodsOrderSubInfo(DbBase dbbase, String id)
+        public DbArray GetGoodsOrderSubInfo(DbBase dbbase, String id, DbObject userinfo)
         {
             return dbbase.Query(@"
 SELECT CAST(b.id AS VARCHAR(40)) AS id,CAST(d.id AS VARCHAR(40)) AS style_id,d.styleid,d.s_name,
        e.color_name,f.size_name,b.nums,b.x_price,b.discount,b.s_price,d.image_url
 FROM u_retailsub AS b
+INNER JOIN u_retail AS a ON b.code = a.id
 INNER JOIN b_clothing AS c ON b.clothing_id = c.id
 INNER JOIN b_style AS d ON c.style_id = d.id
 INNER JOIN b_color AS e ON c.color_id = e.id
 INNER JOIN b_size AS f ON c.size_id = f.id
-WHERE b.code = @id
-ORDER BY d.styleid,e.colorid,f.showorder", new { id = id });
+WHERE b.code = @id AND a.vipuser_id = @vipuser_id
+ORDER BY d.styleid,e.colorid,f.showorder", new { id = id, vipuser_id = userinfo.GetString("id") });
         }
 
         /// <summary>

@@ -62,6 +62,9 @@ namespace GARLAVEX.WeiXin.Tests
             Assert.NotEqual("921", shop.Row("SELECT id FROM u_retailsub WHERE code = 902").GetString("id"));
 
             Assert.Equal(5, shop.Row("SELECT u_retailpricefollow FROM u_retail WHERE id = @id", new { id = shop.Call("goods.order.item.add", NewOrder("vip", "701", "202/301/401", 400)).Data }).GetInt32("u_retailpricefollow"));
+
+            var repriced = new Shop(Shop.Orders + "UPDATE b_style SET x_price = 1100 WHERE id = 201;");
+            Assert.Equal("价格变动，请重新进入商品明细进行购买！", repriced.Raise("goods.order.item.add", Request("card", line, 1000)));
         }
 
         [Fact]
@@ -98,14 +101,15 @@ namespace GARLAVEX.WeiXin.Tests
         }
 
         [Fact]
-        public void PaymentCallbackOnlyWhileNoPaidOrderHoldsNumber()
+        public void PaymentCallbackOnlyWhileNotPaid()
         {
-            var shop = new Shop(Shop.Orders + "INSERT INTO u_retail (id, sure, vipuser_id, online_order) VALUES (903, 0, 102, 'P903');");
-            shop.Call("goods.order.states.edit", new { outTradeNo = "P903" });
+            var shop = new Shop(Shop.Orders);
             shop.Call("goods.order.states.edit", new { outTradeNo = "P901" });
-            Assert.Equal("回调成功！", shop.Row("SELECT comment FROM u_retail WHERE id = 903").GetString("comment"));
-            Assert.Equal(2, shop.Row("SELECT grounddtype FROM u_retail WHERE id = 903").GetInt32("grounddtype"));
-            Assert.Equal("", shop.Row("SELECT grounddtype FROM u_retail WHERE id = 901").GetString("grounddtype"));
+            Assert.Equal("回调成功！", shop.Row("SELECT comment FROM u_retail WHERE id = 901").GetString("comment"));
+            Assert.Equal(2, shop.Row("SELECT grounddtype FROM u_retail WHERE id = 901").GetInt32("grounddtype"));
+            shop.Execute("UPDATE u_retail SET comment = '已发货' WHERE id = 901");
+            shop.Call("goods.order.states.edit", new { outTradeNo = "P901" });
+            Assert.Equal("已发货", shop.Row("SELECT comment FROM u_retail WHERE id = 901").GetString("comment"));
         }
 
         [Fact]
