@@ -212,8 +212,8 @@ WHERE a.weixin_openid =  @openid", new { openid = openid });
 
                 DbObject data = daorder.GetGoodsSubInfo(dbbase, userinfo, self.Params);
                 data.Set("iscollect", false);
-                Boolean boll = dbbase.ExistsSql("SELECT TOP 1 1 FROM u_conllect WHERE vipuser_id = @vipuser_id AND style_id = @style_id", new { vipuser_id = userinfo.GetString("vipuser_id"), style_id = data.GetString("id") });
-                if (boll)
+                Boolean iscollect = dbbase.ExistsSql("SELECT TOP 1 1 FROM u_conllect WHERE vipuser_id = @vipuser_id AND style_id = @style_id", new { vipuser_id = userinfo.GetString("vipuser_id"), style_id = data.GetString("id") });
+                if (iscollect)
                 {
                     data.Set("iscollect", true);
                 }
@@ -666,16 +666,16 @@ WHERE a.weixin_openid =  @openid", new { openid = openid });
 
                 String vipuser_id = UserInfo.GetString("id");
 
-                Boolean boll = dbbase.ExistsSql("SELECT TOP 1 1 FROM u_conllect WHERE vipuser_id = @vipuser_id AND style_id = @style_id", new { vipuser_id = vipuser_id, style_id = style_id });
+                Boolean iscollect = dbbase.ExistsSql("SELECT TOP 1 1 FROM u_conllect WHERE vipuser_id = @vipuser_id AND style_id = @style_id", new { vipuser_id = vipuser_id, style_id = style_id });
 
-                if (boll)
+                if (iscollect)
                 {
                     self.ShowRaiseMessage("当前商品已存在收藏列表中！");
                 }
 
                 DAOrder daorder = new DAOrder();
 
-                var colllectIndo = new
+                var conllectInfo = new
                 {
                     id = self.NewId,
                     vipuser_id = vipuser_id,
@@ -684,7 +684,7 @@ WHERE a.weixin_openid =  @openid", new { openid = openid });
                     cr_name = self.UserName,
                 };
 
-                daorder.AddGoodsConllectInfo(dbbase, colllectIndo);
+                daorder.AddGoodsConllectInfo(dbbase, conllectInfo);
             }
 
             return result;
@@ -870,7 +870,7 @@ WHERE a.code = @id AND a.clothing_id = @clothing_id", new { id = groundsale.GetS
 
                     if (userinfo.GetInt32("isVip") == 1)
                     {
-                        var date = new
+                        var groundsub = new
                         {
                             id = self.NewId,
                             code = groundsale.GetString("id"),
@@ -883,11 +883,11 @@ WHERE a.code = @id AND a.clothing_id = @clothing_id", new { id = groundsale.GetS
                             sys_date = self.GetDate
                         };
 
-                        dbbase.Insert("u_retailsub", date);
+                        dbbase.Insert("u_retailsub", groundsub);
                     }
                     else
                     {
-                        var date = new
+                        var groundsub = new
                         {
                             id = self.NewId,
                             code = groundsale.GetString("id"),
@@ -900,7 +900,7 @@ WHERE a.code = @id AND a.clothing_id = @clothing_id", new { id = groundsale.GetS
                             sys_date = self.GetDate
                         };
 
-                        dbbase.Insert("u_retailsub", date);
+                        dbbase.Insert("u_retailsub", groundsub);
                     }
                 }
                 else //添加数量
@@ -1088,8 +1088,8 @@ WHERE a.id = @id AND a.vipuser_id = @vipuser_id", new { id = id, vipuser_id = us
                 }
 
                 string fileServerPath = ConfigHelper.GetValue("pdf_files");
-                string pdftype = data.GetString("code") + "-" + DateTime.Now.ToString("yyyyMMddHHmmssfff")+".pdf";
-                string pdfFile = Path.Combine(fileServerPath, pdftype);
+                string pdfName = data.GetString("code") + "-" + DateTime.Now.ToString("yyyyMMddHHmmssfff")+".pdf";
+                string pdfFile = Path.Combine(fileServerPath, pdfName);
 
                 //创建字体
                 BaseFont baseFont = BaseFont.CreateFont(Path.Combine(fileServerPath, "simsun.ttc") + ",0", BaseFont.IDENTITY_H, true);
@@ -1350,8 +1350,8 @@ WHERE a.id = @id", new { id = item.GetString("id") });
                 document.Close();
                 pdfWriter.Close();
 
-                result.Data = ConfigHelper.GetValue("FileServerUrl") + "/pdf/" + pdftype;
-                result.MessageInfo = pdftype;
+                result.Data = ConfigHelper.GetValue("FileServerUrl") + "/pdf/" + pdfName;
+                result.MessageInfo = pdfName;
             }
 
             return result;
@@ -1552,21 +1552,21 @@ WHERE a.code = @id", new { id = code });
 
                     decimal t_spsums = data.GetDecimal("spsums"); //实售金额 
 
-                    Boolean islogistics_boll = self.Get("islogistics").ToBool();
+                    Boolean islogistics = self.Get("islogistics").ToBool();
                     decimal islogistics_money = 0;//物流8%
-                    if (islogistics_boll)
+                    if (islogistics)
                     {
                         islogistics_money = t_spsums * Convert.ToDecimal(logistics_rate);
                     }
-                    Boolean isinstall_boll = self.Get("isinstall").ToBool();
+                    Boolean isinstall = self.Get("isinstall").ToBool();
                     decimal isinstall_money = 0;//安装6%
-                    if (isinstall_boll)
+                    if (isinstall)
                     {
                         isinstall_money = t_spsums * Convert.ToDecimal(install_rate);
                     }
-                    Boolean istax_boll = self.Get("istax").ToBool();
+                    Boolean istax = self.Get("istax").ToBool();
                     decimal istax_money = 0;//税票10%
-                    if (istax_boll)
+                    if (istax)
                     {
                         istax_money = t_spsums * Convert.ToDecimal(tax_rate);
                     }
@@ -1696,7 +1696,7 @@ WHERE a.style_id = @style_id AND a.color_id = @color_id AND a.size_id = @size_id
 
                         //价格按所选商品重新取（会员取会员价）
                         Boolean isVip = userinfo.GetInt32("isVip") == 1;
-                        var date = new
+                        var groundsub = new
                         {
                             id = self.NewId,
                             code = code,
@@ -1709,7 +1709,7 @@ WHERE a.style_id = @style_id AND a.color_id = @color_id AND a.size_id = @size_id
                             sys_date = self.GetDate
                         };
 
-                        dbbase.Insert("u_retailsub", date);
+                        dbbase.Insert("u_retailsub", groundsub);
                     }
 
                     DbObject data = dbbase.QueryItem(@"
@@ -1719,21 +1719,21 @@ WHERE a.code = @id", new { id = code });
 
                     decimal t_spsums = data.GetDecimal("spsums"); //实售金额 
 
-                    Boolean islogistics_boll = self.Get("islogistics").ToBool();
+                    Boolean islogistics = self.Get("islogistics").ToBool();
                     decimal islogistics_money = 0;//物流8%
-                    if (islogistics_boll)
+                    if (islogistics)
                     {
                         islogistics_money = t_spsums * Convert.ToDecimal(logistics_rate);
                     }
-                    Boolean isinstall_boll = self.Get("isinstall").ToBool();
+                    Boolean isinstall = self.Get("isinstall").ToBool();
                     decimal isinstall_money = 0;//安装6%
-                    if (isinstall_boll)
+                    if (isinstall)
                     {
                         isinstall_money = t_spsums * Convert.ToDecimal(install_rate);
                     }
-                    Boolean istax_boll = self.Get("istax").ToBool();
+                    Boolean istax = self.Get("istax").ToBool();
                     decimal istax_money = 0;//税票10%
-                    if (istax_boll)
+                    if (istax)
                     {
                         istax_money = t_spsums * Convert.ToDecimal(tax_rate);
                     }
@@ -1837,7 +1837,7 @@ WHERE a.style_id = @style_id AND a.color_id = @color_id AND a.size_id = @size_id
 
                         if (userinfo.GetInt32("isVip") == 1)
                         {
-                            var date = new
+                            var groundsub = new
                             {
                                 id = self.NewId,
                                 code = ground.id,
@@ -1850,11 +1850,11 @@ WHERE a.style_id = @style_id AND a.color_id = @color_id AND a.size_id = @size_id
                                 sys_date = self.GetDate
                             };
 
-                            dbbase.Insert("u_retailsub", date);
+                            dbbase.Insert("u_retailsub", groundsub);
                         }
                         else
                         {
-                            var date = new
+                            var groundsub = new
                             {
                                 id = self.NewId,
                                 code = ground.id,
@@ -1867,7 +1867,7 @@ WHERE a.style_id = @style_id AND a.color_id = @color_id AND a.size_id = @size_id
                                 sys_date = self.GetDate
                             };
 
-                            dbbase.Insert("u_retailsub", date);
+                            dbbase.Insert("u_retailsub", groundsub);
                         }
                     }
 
@@ -1878,21 +1878,21 @@ WHERE a.code = @id", new { id = ground.id });
 
                     decimal t_spsums = data.GetDecimal("spsums"); //实售金额 
 
-                    Boolean islogistics_boll = self.Get("islogistics").ToBool();
+                    Boolean islogistics = self.Get("islogistics").ToBool();
                     decimal islogistics_money = 0;//物流8%
-                    if (islogistics_boll)
+                    if (islogistics)
                     {
                         islogistics_money = t_spsums * Convert.ToDecimal(logistics_rate);
                     }
-                    Boolean isinstall_boll = self.Get("isinstall").ToBool();
+                    Boolean isinstall = self.Get("isinstall").ToBool();
                     decimal isinstall_money = 0;//安装6%
-                    if (isinstall_boll)
+                    if (isinstall)
                     {
                         isinstall_money = t_spsums * Convert.ToDecimal(install_rate);
                     }
-                    Boolean istax_boll = self.Get("istax").ToBool();
+                    Boolean istax = self.Get("istax").ToBool();
                     decimal istax_money = 0;//税票10%
-                    if (istax_boll)
+                    if (istax)
                     {
                         istax_money = t_spsums * Convert.ToDecimal(tax_rate);
                     }
@@ -1948,9 +1948,9 @@ WHERE a.code = @id", new { id = ground.id });
                 }
                 else
                 {
-                    Boolean boll = dbbase.ExistsSql("select top 1 1 from u_retail where grounddtype = 2 and online_order = @outTradeNo", new { outTradeNo = outTradeNo });
+                    Boolean ispaid = dbbase.ExistsSql("select top 1 1 from u_retail where grounddtype = 2 and online_order = @outTradeNo", new { outTradeNo = outTradeNo });
                     //如果没有修改过，才允许修改
-                    if (!boll)
+                    if (!ispaid)
                     {
                         dbbase.Update("u_retail", new 
                         { 
