@@ -30,7 +30,6 @@ namespace GARLAVEX.WeiXin.BusinessLogic
             {
                 DAOrder daorder = new DAOrder();
 
-                String file_url = ConfigHelper.GetValue("file_url");
                 String group_name = self.Get("group_name").Value;
 
                 DbArray data = daorder.GetHomeImageUrl(dbbase, group_name);
@@ -52,7 +51,6 @@ namespace GARLAVEX.WeiXin.BusinessLogic
             {
                 DAOrder daorder = new DAOrder();
 
-                String file_url = ConfigHelper.GetValue("file_url");
                 String id = self.Get("id").Value;
 
                 DbArray data = daorder.GetHomeImageUrlLink(dbbase, id);
@@ -168,7 +166,7 @@ WHERE a.weixin_openid =  @openid", new { openid = openid });
                 paging = daorder.GetGoodsTypeSubInfo(dbbase, paging, userinfo, self.Params);
                 foreach (DbObject item in paging.Data)
                 {
-                    item.Set("isVip", userinfo.GetInt32("isVip") == 1 ? true : false);
+                    item.Set("isVip", userinfo.GetInt32("isVip") == 1);
                     item.Set("image_url", file_url + item.GetString("image_url"));
                     item.Set("graphic", file_url + item.GetString("graphic"));
                 }
@@ -219,13 +217,13 @@ WHERE a.weixin_openid =  @openid", new { openid = openid });
                 }
                 if (userinfo.GetInt32("isVip") == 1)
                 {
-                    data.Set("isVip", userinfo.GetInt32("isVip") == 1 ? true : false);
+                    data.Set("isVip", userinfo.GetInt32("isVip") == 1);
                     data.Set("vip_descrip", "VIP");
                     data.Set("vip_remark", "出厂裸价");
                 }
                 else
                 {
-                    data.Set("isVip", userinfo.GetInt32("isVip") == 1 ? true : false);
+                    data.Set("isVip", userinfo.GetInt32("isVip") == 1);
                 }
                 data.Set("x_descrip", "零售价");
                 data.Set("x_remark", "零售价");
@@ -311,8 +309,6 @@ WHERE a.style_id = @style_id", new { style_id = data.GetString("id") });
 
             using (DbBase dbbase = self.GetDbBase())
             {
-                DAOrder daorder = new DAOrder();
-
                 String openid = self.Get("openid").Value; //微信openid唯一标识
 
                 self.CheckStringParams("微信唯一标识", openid);
@@ -1055,8 +1051,6 @@ new
 
                 self.CheckStringParams("明细数据", arr_sub);
 
-                DAOrder daorder = new DAOrder();
-
                 DbObject userinfo = dbbase.QueryItem(@"
 SELECT TOP 1 a.id,a.viptype_id,CASE WHEN ISNULL(b.name,'') = '设计师' THEN 1 ELSE 0 END AS isVip
 FROM vip_user AS a
@@ -1113,7 +1107,6 @@ WHERE a.id = @id AND a.vipuser_id = @vipuser_id", new { id = id, vipuser_id = us
                 if (!data.IsEmpty())
                 {
                     float pageHeight = 800;
-                    float pageRight = 460;
                     float columnInterval = 22;
                     float rowInterval = 55;
 
@@ -1122,12 +1115,9 @@ WHERE a.id = @id AND a.vipuser_id = @vipuser_id", new { id = id, vipuser_id = us
 
                     PdfContentByte cb = pdfWriter.DirectContent;
 
-                    iTextSharp.text.Image logo_img = null;
                     DbObject home_image = dbbase.QueryItem("SELECT image_url FROM dbo.b_home_image WHERE [type_name] = 'LOGO'");
 
-                    logo_img = iTextSharp.text.Image.GetInstance(home_image.GetString("image_url"));
-                    float widthPage = (float)logo_img.Width;
-                    float heightPage = (float)logo_img.Height;
+                    iTextSharp.text.Image logo_img = iTextSharp.text.Image.GetInstance(home_image.GetString("image_url"));
                     logo_img.ScaleToFit(130f, 130f);
                     logo_img.SetAbsolutePosition(28, pageHeight - 40);
                     document.Add(logo_img);
@@ -1231,10 +1221,9 @@ WHERE a.id = @id AND a.vipuser_id = @vipuser_id", new { id = id, vipuser_id = us
                                     Bitmap bmpImg = new Bitmap(1, 1);
                                     Graphics g = Graphics.FromImage(bmpImg);
                                     g.Clear(System.Drawing.Color.LightGray);
-                                    System.Drawing.Image left = bmpImg;
 
                                     MemoryStream png = new MemoryStream();
-                                    left.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+                                    bmpImg.Save(png, System.Drawing.Imaging.ImageFormat.Png);
                                     goods_img = iTextSharp.text.Image.GetInstance(png.ToArray());
                                     g.Dispose();
                                     bmpImg.Dispose();
@@ -1259,10 +1248,9 @@ WHERE a.id = @id AND a.vipuser_id = @vipuser_id", new { id = id, vipuser_id = us
                                 Bitmap bmpImg = new Bitmap(1, 1);
                                 Graphics g = Graphics.FromImage(bmpImg);
                                 g.Clear(System.Drawing.Color.LightGray);
-                                System.Drawing.Image left = bmpImg;
 
                                 MemoryStream png = new MemoryStream();
-                                left.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+                                bmpImg.Save(png, System.Drawing.Imaging.ImageFormat.Png);
                                 goods_img = iTextSharp.text.Image.GetInstance(png.ToArray());
                                 g.Dispose();
                                 bmpImg.Dispose();
@@ -1335,12 +1323,10 @@ WHERE a.id = @id", new { id = item.GetString("id") });
                     ColumnText.ShowTextAligned(cb, Element.ALIGN_LEFT, new Paragraph(new Chunk(new iTextSharp.text.pdf.draw.LineSeparator(0f, 100f, BaseColor.Black, Element.ALIGN_LEFT, 1))), columnInterval, pageHeight, 0);
 
                     pageHeight = pageHeight - 20;
-                    decimal t_Total = t_s_prices;
-                    decimal Total_degder = t_s_prices;
-                    t_Total = t_s_prices + logistics + install + tax;
-                    t_Total = Math.Round(Convert.ToDecimal(t_Total), 2, MidpointRounding.AwayFromZero);
+                    decimal t_Total = t_s_prices + logistics + install + tax;
+                    t_Total = Math.Round(t_Total, 2, MidpointRounding.AwayFromZero);
                     pageHeight = pageHeight - 20;
-                    ColumnText.ShowTextAligned(cb, Element.ALIGN_LEFT, new Phrase(string.Format("总数量:{0}  总金额:{1} 实付金额:{2}", t_nums, Convert.ToDecimal(Total_degder), Convert.ToDecimal(t_Total)), content), columnInterval + 10, pageHeight, 0);
+                    ColumnText.ShowTextAligned(cb, Element.ALIGN_LEFT, new Phrase(string.Format("总数量:{0}  总金额:{1} 实付金额:{2}", t_nums, t_s_prices, t_Total), content), columnInterval + 10, pageHeight, 0);
                     
                     pageHeight = pageHeight - 15;
                     ColumnText.ShowTextAligned(cb, Element.ALIGN_LEFT, new Paragraph(new Chunk(new iTextSharp.text.pdf.draw.LineSeparator(0f, 100f, BaseColor.Black, Element.ALIGN_LEFT, 1))), columnInterval, pageHeight, 0);
@@ -1574,7 +1560,7 @@ WHERE a.code = @id", new { id = code });
                     t_spsums = t_spsums + islogistics_money;
                     t_spsums = t_spsums + isinstall_money;
                     t_spsums = t_spsums + istax_money;
-                    t_spsums = Math.Round(Convert.ToDecimal(t_spsums), 2, MidpointRounding.AwayFromZero);
+                    t_spsums = Math.Round(t_spsums, 2, MidpointRounding.AwayFromZero);
 
                     if (t_spsums != self.Get("spsums").ToDecimal())
                     {
@@ -1741,7 +1727,7 @@ WHERE a.code = @id", new { id = code });
                     t_spsums = t_spsums + islogistics_money;
                     t_spsums = t_spsums + isinstall_money;
                     t_spsums = t_spsums + istax_money;
-                    t_spsums = Math.Round(Convert.ToDecimal(t_spsums), 2, MidpointRounding.AwayFromZero);
+                    t_spsums = Math.Round(t_spsums, 2, MidpointRounding.AwayFromZero);
 
                     if (t_spsums != self.Get("spsums").ToDecimal())
                     {
@@ -1900,7 +1886,7 @@ WHERE a.code = @id", new { id = ground.id });
                     t_spsums = t_spsums + islogistics_money;
                     t_spsums = t_spsums + isinstall_money;
                     t_spsums = t_spsums + istax_money;
-                    t_spsums = Math.Round(Convert.ToDecimal(t_spsums), 2, MidpointRounding.AwayFromZero);
+                    t_spsums = Math.Round(t_spsums, 2, MidpointRounding.AwayFromZero);
 
                     if (t_spsums != self.Get("spsums").ToDecimal())
                     {
@@ -1912,7 +1898,7 @@ WHERE a.code = @id", new { id = ground.id });
                         znums = data.GetDecimal("znums"), //数量
                         xpsums = data.GetDecimal("xpsums"),//销售金额
                         spsums = t_spsums//实售金额
-                    }, new { id = ground.id.ToString() });
+                    }, new { id = ground.id });
 
                     result.Data = id;
                 }
@@ -2167,7 +2153,7 @@ WHERE a.weixin_openid = @openid", new { openid = openid });
                 request.Timeout = 1000;//1秒超时
                 using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 {
-                    return response.StatusCode == HttpStatusCode.OK ? true : false;
+                    return response.StatusCode == HttpStatusCode.OK;
                 }
             }
             catch
@@ -2189,7 +2175,7 @@ WHERE a.weixin_openid = @openid", new { openid = openid });
             {
                 WebRequest req = WebRequest.Create(fileUrl);
                 response = req.GetResponse();
-                result = response == null ? false : true;
+                result = response != null;
             }
             catch (Exception)
             {
