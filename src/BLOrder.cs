@@ -103,8 +103,7 @@ namespace GARLAVEX.WeiXin.BusinessLogic
                 String datetime = self.Get("datetime").Value;
                 String file_url = ConfigHelper.GetValue("file_url");
 
-                Int32 PageSize = 20;
-                if (PageSize == 0) { PageSize = 20; } //系统默认分页行数
+                Int32 PageSize = 20; //系统默认分页行数
 
                 Int32 pageindex = self.Get("pageindex").ToInt32();
 
@@ -156,8 +155,7 @@ WHERE a.weixin_openid =  @openid", new { openid = openid });
 
                 String file_url = ConfigHelper.GetValue("file_url");
 
-                Int32 PageSize = 20;
-                if (PageSize == 0) { PageSize = 20; } //系统默认分页行数
+                Int32 PageSize = 20; //系统默认分页行数
 
                 Int32 pageindex = self.Get("pageindex").ToInt32();
 
@@ -228,14 +226,7 @@ WHERE a.weixin_openid =  @openid", new { openid = openid });
                 data.Set("x_descrip", "零售价");
                 data.Set("x_remark", "零售价");
                 data.Set("image_url", file_url + data.GetString("image_url"));
-                if (data.GetBoolean("isvideo"))
-                {
-                    data.Set("graphic", file_url + data.GetString("graphic"));   
-                }
-                else
-                {
-                    data.Set("graphic", file_url + data.GetString("graphic"));
-                }
+                data.Set("graphic", file_url + data.GetString("graphic"));
 
                 DbArray data_sub_color = daorder.GetGoodsColorSubInfo(dbbase, self.Params);
                 foreach (DbObject item in data_sub_color)
@@ -525,8 +516,7 @@ ORDER BY a.param_default DESC,a.cr_date DESC",
 
                 String file_url = ConfigHelper.GetValue("file_url"); //📮图片域名
 
-                Int32 PageSize = 20;
-                if (PageSize == 0) { PageSize = 20; } //系统默认分页行数
+                Int32 PageSize = 20; //系统默认分页行数
 
                 Int32 pageindex = self.Get("pageindex").ToInt32();
 
@@ -614,8 +604,7 @@ WHERE a.weixin_openid =  @openid", new { openid = openid });
 
                 String file_url = ConfigHelper.GetValue("file_url");
 
-                Int32 PageSize = 20;
-                if (PageSize == 0) { PageSize = 20; } //系统默认分页行数
+                Int32 PageSize = 20; //系统默认分页行数
 
                 Int32 pageindex = self.Get("pageindex").ToInt32();
 
