@@ -514,7 +514,7 @@ ORDER BY a.param_default DESC,a.cr_date DESC",
                     self.ShowRaiseMessage("用户未登陆，请先登陆！");
                 }
 
-                String file_url = ConfigHelper.GetValue("file_url"); //📮图片域名
+                String file_url = ConfigHelper.GetValue("file_url"); //图片域名
 
                 Int32 PageSize = 20; //系统默认分页行数
 
@@ -564,7 +564,7 @@ FROM vip_user AS a
 INNER JOIN dbo.vip_type AS b ON a.viptype_id = b.id
 WHERE a.weixin_openid = @openid", new { openid = openid });
 
-                String file_url = ConfigHelper.GetValue("file_url"); //📮图片域名
+                String file_url = ConfigHelper.GetValue("file_url"); //图片域名
 
                 DbArray data = daorder.GetGoodsOrderSubInfo(dbbase, id, userinfo);
                 foreach (DbObject item in data)
@@ -713,7 +713,7 @@ WHERE a.weixin_openid =  @openid", new { openid = openid });
 
                 self.CheckStringParams("微信唯一标识", openid);
 
-                String file_url = ConfigHelper.GetValue("file_url"); //📮图片域名
+                String file_url = ConfigHelper.GetValue("file_url"); //图片域名
 
                 if (openid != "99")
                 {
